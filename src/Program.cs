@@ -47,7 +47,7 @@ namespace DORVOTIA
 
                     using (Form formMain = CreateMainForm(selectedMode, session))
                     {
-                        Application.Run(formMain);
+                        if (!formMain.IsDisposed) Application.Run(formMain);
                     }
                 }
             }

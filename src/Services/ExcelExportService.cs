@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Xml;
 
 namespace DORVOTIA.Services
 {
@@ -16,7 +17,6 @@ namespace DORVOTIA.Services
         public static void Export(string fileName, JObject[] tableHead, IList<JObject> records, string worksheetName)
         {
             var fileInfo = new FileInfo(fileName);
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             if (fileInfo.Exists)
             {
                 fileInfo.Delete();
@@ -57,7 +57,6 @@ namespace DORVOTIA.Services
             string worksheetName)
         {
             var fileInfo = new FileInfo(fileName);
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             if (fileInfo.Exists)
             {
                 fileInfo.Delete();
@@ -131,7 +130,6 @@ namespace DORVOTIA.Services
             report = ReportService.Aggregate(scopedRecords, tableHead, configuration.Group);
 
             var fileInfo = new FileInfo(fileName);
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             if (fileInfo.Exists)
             {
                 fileInfo.Delete();
@@ -289,11 +287,14 @@ namespace DORVOTIA.Services
             var pieSeries = (ExcelPieChartSerie)pieChart.Series.Add(valueRange, categoryRange);
             pieSeries.Header = labels.ResultChartTitle;
             var pointColors = new[] { Color.Green, Color.Yellow, Color.Red };
+            var chartNamespaces = new XmlNamespaceManager(pieChart.ChartXml.NameTable);
+            chartNamespaces.AddNamespace("c", "http://schemas.openxmlformats.org/drawingml/2006/chart");
+            var seriesNode = pieChart.ChartXml.SelectSingleNode("//c:ser", chartNamespaces);
             for (var index = 0; index < pointColors.Length; index++)
             {
-                var point = pieSeries.DataPoints.Add(index);
-                point.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.SolidFill;
-                point.Fill.Color = pointColors[index];
+                var point = pieChart.ChartXml.CreateDocumentFragment();
+                point.InnerXml = string.Format("<c:dPt xmlns:c=\"{0}\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"><c:idx val=\"{1}\"/><c:spPr><a:solidFill><a:srgbClr val=\"{2:X6}\"/></a:solidFill></c:spPr></c:dPt>", chartNamespaces.LookupNamespace("c"), index, pointColors[index].ToArgb() & 0xFFFFFF);
+                seriesNode.InsertBefore(point, seriesNode.SelectSingleNode("c:dLbls|c:cat|c:val", chartNamespaces));
             }
 
             pieChart.ShowHiddenData = true;

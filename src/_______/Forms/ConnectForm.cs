@@ -456,6 +456,9 @@ namespace DORVOTIA
             catch (ManagementException)
             {
             }
+            catch (NotImplementedException)
+            {
+            }
             catch (UnauthorizedAccessException)
             {
             }
