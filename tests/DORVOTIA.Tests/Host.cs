@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using DORVOTIA.Communication;
@@ -14,7 +16,7 @@ using Xunit;
 
 namespace DORVOTIA.Tests
 {
-    /// <summary>Runs test bodies on a UI thread of their own and answers the message boxes they open.</summary>
+    /// <summary>Runs test bodies on one UI thread, as Mono's Windows Forms wants, and answers the message boxes they open.</summary>
     internal static class Ui
     {
         public static readonly List<string> Messages = new List<string>();
@@ -22,50 +24,69 @@ namespace DORVOTIA.Tests
         /// <summary>The answer to yes/no message boxes.</summary>
         public static DialogResult Answer = DialogResult.Yes;
 
+        private static readonly Lazy<Control> UiThread = new Lazy<Control>(StartThread);
+
         public static void Run(Action body)
         {
-            Exception failure = null;
-            var thread = new Thread(() =>
+            ExceptionDispatchInfo failure = null;
+            UiThread.Value.Invoke((MethodInvoker)(() =>
             {
                 Messages.Clear();
                 Answer = DialogResult.Yes;
-                using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
+                LanguageManager.SetLanguage("zh-CN");
+                try
                 {
-                    closer.Tick += (sender, e) => CloseMessageBoxes();
-                    closer.Start();
-                    try
-                    {
-                        body();
-                    }
-                    catch (Exception exception)
-                    {
-                        failure = exception;
-                    }
-                    finally
-                    {
-                        foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                        {
-                            form.Dispose();
-                        }
-                    }
+                    body();
                 }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                catch (Exception exception)
+                {
+                    failure = ExceptionDispatchInfo.Capture(exception);
+                }
+                finally
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        form.Dispose();
+                    }
+
+                    App.Sessions.ForEach(session => session.Dispose());
+                    App.Sessions.Clear();
+                }
+            }));
             if (failure != null)
             {
-                throw new TargetInvocationException(failure.Message, failure);
+                failure.Throw();
             }
         }
 
+        private static Control StartThread()
+        {
+            Control marshal = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new System.Threading.Thread(() =>
+            {
+                marshal = new Control();
+                marshal.CreateControl();
+                var closer = new System.Windows.Forms.Timer { Interval = 50 };
+                closer.Tick += (sender, e) => CloseMessageBoxes();
+                closer.Start();
+                ready.Set();
+                Application.Run();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return marshal;
+        }
+
         /// <summary>Processes the UI's messages until the condition holds.</summary>
-        public static void WaitFor(Func<bool> condition, int timeoutMs = 8000)
+        public static void WaitFor(Func<bool> condition, int timeoutMs = 8000, [CallerLineNumber] int line = 0)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out waiting");
+                Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out waiting at line " + line);
                 Pump(20);
             }
         }
@@ -134,7 +155,7 @@ namespace DORVOTIA.Tests
                 }
             };
             process.BeginOutputReadLine();
-            Ui.WaitFor(() => Received.Any(line => line.StartsWith("READY")));
+            Assert.True(SpinWait.SpinUntil(() => Lines.Any(line => line.StartsWith("READY")), 5000), "the device stand-in did not start");
             DataReceivedPump.Start();
         }
 
@@ -155,11 +176,16 @@ namespace DORVOTIA.Tests
         /// <summary>The packets the device received, as it printed them.</summary>
         public string[] Received
         {
+            get { return Lines.Where(line => line.StartsWith("RX ")).Select(line => line.Substring(3)).ToArray(); }
+        }
+
+        private string[] Lines
+        {
             get
             {
                 lock (received)
                 {
-                    return received.Where(line => line.StartsWith("RX ")).Select(line => line.Substring(3)).Concat(received.Where(line => line.StartsWith("READY"))).ToArray();
+                    return received.ToArray();
                 }
             }
         }
@@ -179,22 +205,28 @@ namespace DORVOTIA.Tests
     /// <summary>The program's own connect dialog and main window, joined as Program.Main joins them.</summary>
     internal static class App
     {
-        /// <summary>Connects a new session through ConnectForm; the session and the mode it picked.</summary>
-        public static DeviceSession Connect(out int mode)
+        /// <summary>The sessions of the test, disposed after it as Program.Main disposes them.</summary>
+        public static readonly List<DeviceSession> Sessions = new List<DeviceSession>();
+
+        /// <summary>Shows ConnectForm on the session, picks the device's port (or none) and clicks Connect.</summary>
+        public static ConnectForm ClickConnect(DeviceSession session, bool pickPort = true)
         {
-            var session = new DeviceSession();
-            using (var connectForm = new ConnectForm(session))
+            Sessions.Add(session);
+            var connectForm = new ConnectForm(session);
+            connectForm.Show();
+            ComboBox ports = Ui.Field<ComboBox>(connectForm, "cbPort");
+            Ui.WaitFor(() => ports.Enabled && ports.Items.Count > 0);
+            if (pickPort)
             {
-                connectForm.Show();
-                ComboBox ports = Ui.Field<ComboBox>(connectForm, "cbPort");
-                Ui.WaitFor(() => ports.Enabled && ports.Items.Count > 0);
                 ports.SelectedValue = Device.PortName.ToUpperInvariant();
-                Ui.Field<Button>(connectForm, "btnConnect").PerformClick();
-                Ui.WaitFor(() => connectForm.DialogResult == DialogResult.OK);
-                mode = connectForm.SelectedMode;
+            }
+            else
+            {
+                ports.SelectedIndex = -1;
             }
 
-            return session;
+            Ui.Field<Button>(connectForm, "btnConnect").PerformClick();
+            return connectForm;
         }
 
         /// <summary>The main window of the mode, made by Program.CreateMainForm, shown.</summary>
@@ -210,10 +242,17 @@ namespace DORVOTIA.Tests
             return form;
         }
 
+        /// <summary>Connects through ConnectForm and opens the main window of the mode it picked.</summary>
         public static Form ConnectAndOpen(out DeviceSession session)
         {
+            session = new DeviceSession();
             int mode;
-            session = Connect(out mode);
+            using (ConnectForm connectForm = ClickConnect(session))
+            {
+                Ui.WaitFor(() => connectForm.DialogResult == DialogResult.OK);
+                mode = connectForm.SelectedMode;
+            }
+
             Form form = Open(mode, session);
             Ui.Pump(300);
             return form;
