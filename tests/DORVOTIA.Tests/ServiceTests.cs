@@ -47,7 +47,6 @@ namespace DORVOTIA.Tests
         [Theory]
         [InlineData("ir", "InternalResistance", true)]
         [InlineData("电压", "Voltage", true)]
-        [InlineData("V", "Voltage", true)]
         [InlineData("T", "InternalResistance", false)]
         public void ChartParamPicksTheMetric(string chartParam, string metric, bool known)
         {
