@@ -138,7 +138,7 @@ namespace DORVOTIA.Tests
     {
         public const string PortName = "/dev/ttyUSB9";
         private readonly Process process;
-        private readonly List<string> received = new List<string>();
+        private readonly List<string> lines = new List<string>();
 
         public Device(string options = "")
         {
@@ -149,9 +149,9 @@ namespace DORVOTIA.Tests
             });
             process.OutputDataReceived += (sender, e) =>
             {
-                lock (received)
+                lock (lines)
                 {
-                    received.Add(e.Data ?? string.Empty);
+                    lines.Add(e.Data ?? string.Empty);
                 }
             };
             process.BeginOutputReadLine();
@@ -183,9 +183,9 @@ namespace DORVOTIA.Tests
         {
             get
             {
-                lock (received)
+                lock (lines)
                 {
-                    return received.ToArray();
+                    return lines.ToArray();
                 }
             }
         }
