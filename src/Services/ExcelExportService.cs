@@ -133,6 +133,7 @@ namespace DORVOTIA.Services
             if (fileInfo.Exists)
             {
                 fileInfo.Delete();
+                fileInfo = new FileInfo(fileName);
             }
 
             using (var package = new ExcelPackage(fileInfo))

@@ -33,6 +33,7 @@ namespace DORVOTIA.Tests
             JObject[] group = Records.Where(record => (string)record["1"] == "B").ToArray();
             Func<string, string[]> ids = result => group.Where(record => (string)record["8"] == result).Select(record => (string)record["2"]).ToArray();
 
+            File.WriteAllText(file, "an earlier report");
             ExcelExportService.ExportReport(file, Head, Records, configuration, ReportService.Aggregate(Records, Head, "B"), labels, "Report");
 
             using (var package = new ExcelPackage(new FileInfo(file)))
