@@ -237,7 +237,7 @@ namespace DORVOTIA
                 }
                 Console.WriteLine("原始数据：" + BitConverter.ToString(bytes).Replace("-", " "));
                 //数据的处理 解析
-                checkDate(bytes);
+                checkData(bytes);
             }
             catch (Exception ex)
             {
@@ -245,7 +245,7 @@ namespace DORVOTIA
             }
         }
 
-        private void checkDate(byte[] buffer)
+        private void checkData(byte[] buffer)
         {
             foreach (byte[] packet in jsonExtractor.Append(buffer))
             {
@@ -471,7 +471,7 @@ namespace DORVOTIA
             }
         }
 
-        private void sendMessge(byte[] data)
+        private void sendMessage(byte[] data)
         {
             try
             {
@@ -829,15 +829,15 @@ namespace DORVOTIA
             timerGet.Start();
         }
 
-        private void SendLanguage(string L) {
+        private void SendLanguage(string language) {
             try
             {
                 if (sharedSession != null)
                 {
-                    sharedSession.SendLanguage(L);
+                    sharedSession.SendLanguage(language);
                     return;
                 }
-                byte[] data = DeviceProtocolService.BuildSetLanguage(L);
+                byte[] data = DeviceProtocolService.BuildSetLanguage(language);
                 serialTransport.Write(data);
             }
             catch (Exception ex)
@@ -938,8 +938,8 @@ namespace DORVOTIA
             {
                 return null;
             }
-            DEV_BROADCAST_PORT dev_BROADCAST_PORT = (DEV_BROADCAST_PORT)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_PORT));
-            return dev_BROADCAST_PORT.dbcp_devicetype == DBT_DEVTYP_PORT ? dev_BROADCAST_PORT.dbcp_name : null;
+            DEV_BROADCAST_PORT broadcastPort = (DEV_BROADCAST_PORT)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_PORT));
+            return broadcastPort.dbcp_devicetype == DBT_DEVTYP_PORT ? broadcastPort.dbcp_name : null;
         }
     }
 }

@@ -57,9 +57,9 @@ namespace DORVOTIA
         private readonly IContainer components = new Container();
         private string defaultLanguage = "";
         private UILabel lblDeviceName;
-        private UILabel uiLabel9;
+        private UILabel LabelDeviceVersionValue;
         private UILabel lblDeviceVersion;
-        private UILabel uiLabel8;
+        private UILabel LabelDeviceNameValue;
         private UISymbolButton btnLangSwitch;
         private UIButton btnDisconnect;
         private UILabel lblPortInfo;
@@ -111,9 +111,9 @@ namespace DORVOTIA
             btnDisconnect = new UIButton();
             this.uiPanel2 = new Sunny.UI.UIPanel();
             btnLangSwitch = new UISymbolButton();
-            uiLabel9 = new UILabel();
+            LabelDeviceVersionValue = new UILabel();
             lblDeviceVersion = new UILabel();
-            uiLabel8 = new UILabel();
+            LabelDeviceNameValue = new UILabel();
             lblDeviceName = new UILabel();
             pagerRecords = new UIPagination();
             uiSplitContainer1 = new UISplitContainer();
@@ -306,9 +306,9 @@ namespace DORVOTIA
             // uiPanel2
             // 
             this.uiPanel2.Controls.Add(btnLangSwitch);
-            this.uiPanel2.Controls.Add(uiLabel9);
+            this.uiPanel2.Controls.Add(LabelDeviceVersionValue);
             this.uiPanel2.Controls.Add(lblDeviceVersion);
-            this.uiPanel2.Controls.Add(uiLabel8);
+            this.uiPanel2.Controls.Add(LabelDeviceNameValue);
             this.uiPanel2.Controls.Add(lblDeviceName);
             this.uiPanel2.Controls.Add(pagerRecords);
             this.uiPanel2.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -336,16 +336,16 @@ namespace DORVOTIA
             btnLangSwitch.Text = "中 / En";
             btnLangSwitch.TipsFont = new Font("宋体", 9F);
             // 
-            // uiLabel9
+            // LabelDeviceVersionValue
             // 
-            uiLabel9.Font = new Font("宋体", 12F);
-            uiLabel9.ForeColor = Color.FromArgb(48, 48, 48);
-            uiLabel9.Location = new Point(399, 40);
-            uiLabel9.Name = "uiLabel9";
-            uiLabel9.Size = new Size(201, 23);
-            uiLabel9.TabIndex = 15;
-            uiLabel9.Text = "无";
-            uiLabel9.TextAlign = ContentAlignment.MiddleLeft;
+            LabelDeviceVersionValue.Font = new Font("宋体", 12F);
+            LabelDeviceVersionValue.ForeColor = Color.FromArgb(48, 48, 48);
+            LabelDeviceVersionValue.Location = new Point(399, 40);
+            LabelDeviceVersionValue.Name = "LabelDeviceVersionValue";
+            LabelDeviceVersionValue.Size = new Size(201, 23);
+            LabelDeviceVersionValue.TabIndex = 15;
+            LabelDeviceVersionValue.Text = "无";
+            LabelDeviceVersionValue.TextAlign = ContentAlignment.MiddleLeft;
             // 
             // lblDeviceVersion
             // 
@@ -358,16 +358,16 @@ namespace DORVOTIA
             lblDeviceVersion.Text = "设备版本:";
             lblDeviceVersion.TextAlign = ContentAlignment.MiddleLeft;
             // 
-            // uiLabel8
+            // LabelDeviceNameValue
             // 
-            uiLabel8.Font = new Font("宋体", 12F);
-            uiLabel8.ForeColor = Color.FromArgb(48, 48, 48);
-            uiLabel8.Location = new Point(98, 40);
-            uiLabel8.Name = "uiLabel8";
-            uiLabel8.Size = new Size(201, 23);
-            uiLabel8.TabIndex = 14;
-            uiLabel8.Text = "无";
-            uiLabel8.TextAlign = ContentAlignment.MiddleLeft;
+            LabelDeviceNameValue.Font = new Font("宋体", 12F);
+            LabelDeviceNameValue.ForeColor = Color.FromArgb(48, 48, 48);
+            LabelDeviceNameValue.Location = new Point(98, 40);
+            LabelDeviceNameValue.Name = "LabelDeviceNameValue";
+            LabelDeviceNameValue.Size = new Size(201, 23);
+            LabelDeviceNameValue.TabIndex = 14;
+            LabelDeviceNameValue.Text = "无";
+            LabelDeviceNameValue.TextAlign = ContentAlignment.MiddleLeft;
             // 
             // lblDeviceName
             // 
@@ -800,8 +800,8 @@ namespace DORVOTIA
             LabelRemainValue.Text = "";
             LabelTotalValue.Text = "";
             lblDeviceName.Text = LanguageManager.GetString("panel1_DeviceName_Text");
-            uiLabel8.Text = "";
-            uiLabel9.Text = "";
+            LabelDeviceNameValue.Text = "";
+            LabelDeviceVersionValue.Text = "";
         }
 
         private void DisconnectAndReturn()
@@ -842,16 +842,16 @@ namespace DORVOTIA
 
         private void HandlePacket(byte[] bytes)
         {
-            string mystr = System.Text.Encoding.UTF8.GetString(bytes);
-            Console.WriteLine("SunnyUI数据：" + mystr);
+            string data = System.Text.Encoding.UTF8.GetString(bytes);
+            Console.WriteLine("SunnyUI数据：" + data);
 
             try
             {
-                if (!mystr[0].Equals('{'))
+                if (!data[0].Equals('{'))
                 {
                     return;
                 }
-                JObject json = JObject.Parse(mystr);
+                JObject json = JObject.Parse(data);
                 SafeHandlePacket(json);
             }
             catch (Exception ex)
@@ -1375,8 +1375,8 @@ namespace DORVOTIA
             LabelTotalValue.Text = (string)deviceInfo["TotalRec"];
             LabelUsedValue.Text = (string)deviceInfo["Used"];
             LabelRemainValue.Text = "" + ((int)deviceInfo["TotalRec"] - (int)deviceInfo["Used"]);
-            uiLabel8.Text = (string)deviceInfo["DevName"];
-            uiLabel9.Text = (string)deviceInfo["DevVer"];
+            LabelDeviceNameValue.Text = (string)deviceInfo["DevName"];
+            LabelDeviceVersionValue.Text = (string)deviceInfo["DevVer"];
         }
 
         public void ResetRecordView()
@@ -1626,11 +1626,11 @@ namespace DORVOTIA
             LabelTotalValue.Location = new Point(isEnglish ? 314 : 293, LabelTotalValue.Top);
 
             lblDeviceName.Size = new Size(isEnglish ? 118 : 100, lblDeviceName.Height);
-            uiLabel8.Location = new Point(isEnglish ? 132 : 98, uiLabel8.Top);
+            LabelDeviceNameValue.Location = new Point(isEnglish ? 132 : 98, LabelDeviceNameValue.Top);
 
             lblDeviceVersion.Size = new Size(isEnglish ? 132 : 100, lblDeviceVersion.Height);
             lblDeviceVersion.Location = new Point(isEnglish ? 344 : 316, lblDeviceVersion.Top);
-            uiLabel9.Location = new Point(isEnglish ? 476 : 399, uiLabel9.Top);
+            LabelDeviceVersionValue.Location = new Point(isEnglish ? 476 : 399, LabelDeviceVersionValue.Top);
         }
 
         private void ApplyPaginationLanguage(bool isEnglish)

@@ -148,11 +148,11 @@ namespace DORVOTIA.Services
                 worksheet.Cells[17, 1, 17, 8].Merge = true;
                 StyleSection(worksheet.Cells[17, 1, 17, 8]);
 
-                var helperColumn = 50;
+                var rawDataStartRow = 50;
                 var rawDataHelperColumn = Math.Max(14, (tableHead == null ? 0 : tableHead.Length) + 3);
                 var chartLastRow = WriteChartHelperData(worksheet, report, scopedRecords, tableHead, rawDataHelperColumn);
                 AddReportCharts(worksheet, labels, rawDataHelperColumn, 18, chartLastRow);
-                WriteRawData(worksheet, labels.RawDataSection, tableHead, scopedRecords, helperColumn);
+                WriteRawData(worksheet, labels.RawDataSection, tableHead, scopedRecords, rawDataStartRow);
                 for (var hiddenColumn = rawDataHelperColumn; hiddenColumn <= rawDataHelperColumn + 6; hiddenColumn++)
                 {
                     worksheet.Column(hiddenColumn).Hidden = true;

@@ -15,7 +15,7 @@ namespace DORVOTIA.Tests
 
         [Theory]
         [InlineData(1, typeof(Form1), new[] { "DeviceNameValue", "DeviceVersionValue" })]
-        [InlineData(2, typeof(MainSunnyForm), new[] { "uiLabel8", "uiLabel9" })]
+        [InlineData(2, typeof(MainSunnyForm), new[] { "LabelDeviceNameValue", "LabelDeviceVersionValue" })]
         [InlineData(3, typeof(Form1), new[] { "DeviceNameValue", "DeviceVersionValue" })]
         public void ConnectOpensTheWindowOfTheModeWithTheDeviceInfo(int mode, Type window, string[] nameAndVersion)
         {
