@@ -105,7 +105,7 @@ namespace DORVOTIA
                 "57600",
                 "115200"
             });
-            cbBaudRate.SelectedItem = 115200.ToString();
+            cbBaudRate.SelectedItem = DeviceSession.DefaultBaudRate.ToString();
 
             lblStatus.AutoSize = true;
             lblStatus.Location = new System.Drawing.Point(24, 96);
@@ -382,7 +382,7 @@ namespace DORVOTIA
                 return selected;
             }
 
-            return 115200;
+            return DeviceSession.DefaultBaudRate;
         }
 
         private void UpdatePortDropDownWidth(IEnumerable<PortInfo> ports)

@@ -20,7 +20,7 @@ namespace DORVOTIA
         private SerialPortTransport serialTransport;
         private MainPresenter presenter;
         private const int PageSize = 10;
-        private int BaudRate = 115200; //波特率
+        private int BaudRate = DeviceSession.DefaultBaudRate; //波特率
         private readonly JsonStreamExtractor jsonExtractor = new JsonStreamExtractor(4096, 200);
         private readonly bool allowSunnySwitch = true;
 
@@ -203,7 +203,7 @@ namespace DORVOTIA
             if (m.Msg == WM_DEVICECHANGE)
             {
                 int eventType = (int)m.WParam;
-                // new 有串口断开
+                // 有串口断开
                 if (eventType != DBT_DEVICEARRIVAL && eventType == DBT_DEVICEREMOVECOMPLETE)
                 {
                     // 判断当前连接的串口断开了
@@ -213,7 +213,7 @@ namespace DORVOTIA
                         if (!string.IsNullOrEmpty(removedPort)
                             && string.Equals(removedPort, currentPortName, StringComparison.OrdinalIgnoreCase))
                         {
-                            System.Windows.Forms.MessageBox.Show(LanguageManager.GetString("Message_Disconnect"));
+                            MessageBox.Show(LanguageManager.GetString("Message_Disconnect"));
                             ClosePortFromUi();
                         }
                     }
@@ -756,7 +756,7 @@ namespace DORVOTIA
                     return;
                 }
 
-                string savePath = saveFileDialog.FileName.ToString();
+                string savePath = saveFileDialog.FileName;
                 if (!string.Equals(Path.GetExtension(savePath), ".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     savePath = Path.ChangeExtension(savePath, ".xlsx");
@@ -938,7 +938,7 @@ namespace DORVOTIA
             {
                 return null;
             }
-            DEV_BROADCAST_PORT broadcastPort = (DEV_BROADCAST_PORT)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_PORT));
+            DEV_BROADCAST_PORT broadcastPort = (DEV_BROADCAST_PORT)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_PORT));
             return broadcastPort.dbcp_devicetype == DBT_DEVTYP_PORT ? broadcastPort.dbcp_name : null;
         }
     }

@@ -29,7 +29,7 @@ namespace DORVOTIA
         private const int PageSize = 10;
         private UIBarSeries chartSeries;
         private string currentPortName;
-        private int BaudRate = 115200;
+        private int BaudRate = DeviceSession.DefaultBaudRate;
         private bool pendingReadAllAfterTableHead;
         private bool updatingDashboardControls;
         private bool chartMetricInitializedFromDevice;
@@ -842,7 +842,7 @@ namespace DORVOTIA
 
         private void HandlePacket(byte[] bytes)
         {
-            string data = System.Text.Encoding.UTF8.GetString(bytes);
+            string data = Encoding.UTF8.GetString(bytes);
             Console.WriteLine("SunnyUI数据：" + data);
 
             try

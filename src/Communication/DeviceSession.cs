@@ -233,7 +233,7 @@ namespace DORVOTIA.Communication
                 {
                     var jsonStr = System.Text.Encoding.UTF8.GetString(jsonBytes);
                     var packet = JObject.Parse(jsonStr);
-                    System.Console.WriteLine("接收的数据：" + packet.ToString());
+                    Console.WriteLine("接收的数据：" + packet.ToString());
 
                     UpdateSessionState(packet);
                     OnPacketReceived(packet);

@@ -65,7 +65,7 @@ namespace DORVOTIA.Communication
                 receiveBuffer.Clear();
                 if (receiveTimeoutTimer != null)
                 {
-                    receiveTimeoutTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                    receiveTimeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
             }
         }
@@ -198,12 +198,12 @@ namespace DORVOTIA.Communication
         {
             if (receiveTimeoutTimer == null)
             {
-                receiveTimeoutTimer = new System.Threading.Timer(
-                    OnSilentTimeout, null, silentTimeoutMs, System.Threading.Timeout.Infinite);
+                receiveTimeoutTimer = new Timer(
+                    OnSilentTimeout, null, silentTimeoutMs, Timeout.Infinite);
             }
             else
             {
-                receiveTimeoutTimer.Change(silentTimeoutMs, System.Threading.Timeout.Infinite);
+                receiveTimeoutTimer.Change(silentTimeoutMs, Timeout.Infinite);
             }
         }
 

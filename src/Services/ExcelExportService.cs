@@ -283,7 +283,7 @@ namespace DORVOTIA.Services
         {
             var categoryRange = worksheet.Cells[2, helperColumn, 4, helperColumn];
             var valueRange = worksheet.Cells[2, helperColumn + 1, 4, helperColumn + 1];
-            var pieChart = worksheet.Drawings.AddChart("AssessmentChart", OfficeOpenXml.Drawing.Chart.eChartType.Pie);
+            var pieChart = worksheet.Drawings.AddChart("AssessmentChart", eChartType.Pie);
             pieChart.Title.Text = labels.ResultChartTitle;
             var pieSeries = (ExcelPieChartSerie)pieChart.Series.Add(valueRange, categoryRange);
             pieSeries.Header = labels.ResultChartTitle;
@@ -299,7 +299,7 @@ namespace DORVOTIA.Services
             }
 
             pieChart.ShowHiddenData = true;
-            pieChart.Legend.Position = OfficeOpenXml.Drawing.Chart.eLegendPosition.Right;
+            pieChart.Legend.Position = eLegendPosition.Right;
             pieChart.SetPosition(chartRow, 0, 0, 0);
             pieChart.SetSize(420, 280);
 
@@ -310,22 +310,22 @@ namespace DORVOTIA.Services
 
             var idRange = worksheet.Cells[2, helperColumn + 3, chartLastRow, helperColumn + 3];
             var resistanceRange = worksheet.Cells[2, helperColumn + 4, chartLastRow, helperColumn + 4];
-            var resistanceChart = worksheet.Drawings.AddChart("ResistanceChart", OfficeOpenXml.Drawing.Chart.eChartType.ColumnClustered);
+            var resistanceChart = worksheet.Drawings.AddChart("ResistanceChart", eChartType.ColumnClustered);
             resistanceChart.Title.Text = labels.ResistanceChartTitle;
             var resistanceSeries = resistanceChart.Series.Add(resistanceRange, idRange);
             resistanceSeries.Header = labels.ResistanceChartTitle;
             resistanceChart.ShowHiddenData = true;
-            resistanceChart.Legend.Position = OfficeOpenXml.Drawing.Chart.eLegendPosition.Bottom;
+            resistanceChart.Legend.Position = eLegendPosition.Bottom;
             resistanceChart.SetPosition(chartRow, 0, 4, 0);
             resistanceChart.SetSize(350, 280);
 
             var voltageRange = worksheet.Cells[2, helperColumn + 5, chartLastRow, helperColumn + 5];
-            var voltageChart = worksheet.Drawings.AddChart("VoltageChart", OfficeOpenXml.Drawing.Chart.eChartType.ColumnClustered);
+            var voltageChart = worksheet.Drawings.AddChart("VoltageChart", eChartType.ColumnClustered);
             voltageChart.Title.Text = labels.VoltageChartTitle;
             var voltageSeries = voltageChart.Series.Add(voltageRange, idRange);
             voltageSeries.Header = labels.VoltageChartTitle;
             voltageChart.ShowHiddenData = true;
-            voltageChart.Legend.Position = OfficeOpenXml.Drawing.Chart.eLegendPosition.Bottom;
+            voltageChart.Legend.Position = eLegendPosition.Bottom;
             voltageChart.SetPosition(chartRow + 15, 0, 4, 0);
             voltageChart.SetSize(350, 280);
         }
@@ -420,11 +420,11 @@ namespace DORVOTIA.Services
             var chartAddress = worksheet.Cells[2, chartColumn, lastRow, chartColumn].FullAddress;
             var categoryAddress = worksheet.Cells[2, sequenceColumn, lastRow, sequenceColumn].FullAddress;
             var chartName = GetColumnDisplayName(tableHead, chartColumn);
-            var chart = worksheet.Drawings.AddChart("HistoryChart", OfficeOpenXml.Drawing.Chart.eChartType.ColumnClustered);
+            var chart = worksheet.Drawings.AddChart("HistoryChart", eChartType.ColumnClustered);
             chart.Title.Text = chartName;
             var series = chart.Series.Add(chartAddress, categoryAddress);
             series.Header = chartName;
-            chart.Legend.Position = OfficeOpenXml.Drawing.Chart.eLegendPosition.Bottom;
+            chart.Legend.Position = eLegendPosition.Bottom;
             chart.SetPosition(0, 0, tableHead.Length + 2, 0);
             chart.SetSize(760, 420);
         }
