@@ -336,7 +336,7 @@ namespace DORVOTIA
             PostToUi(() =>
             {
                 var msg = e.Packet;
-                if ((int?)msg["PkgID"] != 1)
+                if ((int?)msg["PkgID"] != 1 || !session.IsOpen)
                 {
                     return;
                 }
@@ -356,6 +356,8 @@ namespace DORVOTIA
         {
             PostToUi(() =>
             {
+                StopConnectTimers();
+                session.Close();
                 SetBusy(false, LanguageManager.GetString("Message_CommErr"));
                 MessageBox.Show(
                     e.Exception.Message,

@@ -117,6 +117,7 @@ namespace DORVOTIA
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
+            Application.ApplicationExit -= OnApplicationExit;
             if (sharedSession != null)
             {
                 sharedSession.PacketReceived -= SharedSession_PacketReceived;
@@ -242,6 +243,7 @@ namespace DORVOTIA
             catch (Exception ex)
             {
                 Console.WriteLine("接收异常" + ex.Message);
+                PostToUi(() => MessageBox.Show(ex.Message, LanguageManager.GetString("Message_Error"), MessageBoxButtons.OK, MessageBoxIcon.Error));
             }
         }
 
@@ -446,7 +448,9 @@ namespace DORVOTIA
             }
             catch (Exception ex)
             {
+                HeartTimer.Enabled = false;
                 MessageBox.Show(ex.Message, LanguageManager.GetString("Message_Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                HeartTimer.Enabled = true;
             }
         }
 

@@ -837,6 +837,8 @@ namespace DORVOTIA
             catch (Exception ex)
             {
                 Console.WriteLine("SunnyUI接收异常" + ex.Message);
+                PostToUi(() => MessageBox.Show(ex.Message, LanguageManager.GetString("Message_Error"),
+                    MessageBoxButtons.OK, MessageBoxIcon.Error));
             }
         }
 
@@ -919,8 +921,10 @@ namespace DORVOTIA
             }
             catch (Exception ex)
             {
+                heartTimer.Enabled = false;
                 MessageBox.Show(ex.Message, LanguageManager.GetString("Message_Error"),
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+                heartTimer.Enabled = true;
             }
         }
 

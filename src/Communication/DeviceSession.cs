@@ -231,12 +231,20 @@ namespace DORVOTIA.Communication
                 var jsonArray = jsonExtractor.Append(rawBytes);
                 foreach (var jsonBytes in jsonArray)
                 {
-                    var jsonStr = System.Text.Encoding.UTF8.GetString(jsonBytes);
-                    var packet = JObject.Parse(jsonStr);
-                    Console.WriteLine("接收的数据：" + packet.ToString());
+                    try
+                    {
+                        var jsonStr = System.Text.Encoding.UTF8.GetString(jsonBytes);
+                        var packet = JObject.Parse(jsonStr);
+                        Console.WriteLine("接收的数据：" + packet.ToString());
 
-                    UpdateSessionState(packet);
-                    OnPacketReceived(packet);
+                        UpdateSessionState(packet);
+                        OnPacketReceived(packet);
+                    }
+                    catch (Exception ex)
+                    {
+                        // 单帧解析失败只报告该帧，同批其余帧照常处理
+                        OnCommunicationError(ex);
+                    }
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 
 namespace DORVOTIA.Communication
@@ -16,6 +17,7 @@ namespace DORVOTIA.Communication
         private readonly int maxBufferLength;
         private readonly int silentTimeoutMs;
         private Timer receiveTimeoutTimer; // 接收静默超时清理器
+        private readonly Stopwatch silentWatch = new Stopwatch(); // 距最近一次收到数据的时长
 
         /// <summary>
         /// 创建 JSON 流提取器。
@@ -196,6 +198,7 @@ namespace DORVOTIA.Communication
         /// </summary>
         private void ResetTimeoutTimer()
         {
+            silentWatch.Restart();
             if (receiveTimeoutTimer == null)
             {
                 receiveTimeoutTimer = new Timer(
@@ -214,6 +217,13 @@ namespace DORVOTIA.Communication
             {
                 if (receiveBuffer.Count > 0)
                 {
+                    // 回调排队等锁期间又收到了新数据：静默未满，按剩余时长重新计时
+                    var remainingMs = silentTimeoutMs - silentWatch.ElapsedMilliseconds;
+                    if (remainingMs > 0)
+                    {
+                        receiveTimeoutTimer.Change(remainingMs, Timeout.Infinite);
+                        return;
+                    }
                     Console.WriteLine("串口接收静默超时，丢弃未闭合半包：" + receiveBuffer.Count);
                     receiveBuffer.Clear();
                 }

@@ -477,7 +477,7 @@ namespace DORVOTIA.Services
             }
 
             var stringValue = token.ToString();
-            if (double.TryParse(stringValue, NumberStyles.Any, CultureInfo.InvariantCulture, out value)
+            if (double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value)
                 || double.TryParse(stringValue, NumberStyles.Any, CultureInfo.CurrentCulture, out value))
             {
                 return true;

@@ -35,7 +35,11 @@ class Device:
         self.language = "CH"
 
     def send(self, packet):
-        os.write(self.fd, (json.dumps(packet, ensure_ascii=False, separators=(",", ":")) + "\r\n").encode("utf-8"))
+        data = (json.dumps(packet, ensure_ascii=False, separators=(",", ":")) + "\r\n").encode("utf-8")
+        if packet["PkgID"] == self.args.bad_frame:
+            self.args.bad_frame = None
+            data = b'{"PkgID":}' + data
+        os.write(self.fd, data)
 
     def handle(self, packet):
         pkg_id = packet.get("PkgID")
@@ -75,6 +79,7 @@ def main():
     parser.add_argument("--data", default=os.path.join(os.path.dirname(os.path.abspath(__file__)), "records.json"))
     parser.add_argument("--link", default="/dev/ttyUSB0", help="Port name; its upper-cased form is linked too")
     parser.add_argument("--no-head", action="store_true", help="Never send packet 7 (the table head)")
+    parser.add_argument("--bad-frame", type=int, help="Send a malformed frame just before the first packet of this PkgID, in one write")
     parser.add_argument("--silent", action="store_true", help="Answer nothing")
     args = parser.parse_args()
 

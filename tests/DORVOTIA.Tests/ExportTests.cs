@@ -90,6 +90,22 @@ namespace DORVOTIA.Tests
                 var chart = (ExcelChart)sheet.Drawings.Single();
                 Assert.Equal("电压", chart.Title.Text);
             }
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ExcelExportService.ExportWithChart(file, Head, new[] { new JObject { ["1"] = "A", ["5"] = "3,675" } }, "V", "Records");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            using (var package = new ExcelPackage(new FileInfo(file)))
+            {
+                Assert.Equal(3.675, package.Workbook.Worksheets["Records"].Cells["E2"].Value);
+            }
         }
 
         public void Dispose()

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using DORVOTIA.Communication;
 using DORVOTIA.Presentation;
 using DORVOTIA.Protocol;
@@ -31,6 +33,20 @@ namespace DORVOTIA.Tests
             {
                 Assert.Empty(Append(extractor, "{\"PkgID\":3,\"1\":\"lost{\"PkgID\":4"));
                 Assert.Equal(new[] { "{\"PkgID\":4}" }, Append(extractor, "}"));
+            }
+        }
+
+        [Fact]
+        public void ExtractorDropsAHalfFrameOnlyAfterASilence()
+        {
+            using (var extractor = new JsonStreamExtractor())
+            {
+                Assert.Empty(Append(extractor, "{\"PkgID\":"));
+                typeof(JsonStreamExtractor).GetMethod("OnSilentTimeout", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(extractor, new object[] { null });
+                Assert.Equal(new[] { "{\"PkgID\":4}" }, Append(extractor, "4}{\"PkgID\":"));
+
+                Thread.Sleep(400);
+                Assert.Equal(new[] { "{\"PkgID\":6}" }, Append(extractor, "5}{\"PkgID\":6}"));
             }
         }
 

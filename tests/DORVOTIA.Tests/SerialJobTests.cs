@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DORVOTIA.Communication;
 using Sunny.UI;
@@ -67,6 +68,26 @@ namespace DORVOTIA.Tests
         }
 
         [Fact]
+        public void ConnectEndsAtACommunicationErrorWithOneMessage()
+        {
+            using (var device = new Device("--bad-frame 1"))
+            {
+                Ui.Run(() =>
+                {
+                    var session = new DeviceSession();
+                    ConnectForm connectForm = App.ClickConnect(session);
+
+                    Ui.WaitFor(() => Ui.Messages.Count > 0);
+                    Ui.Pump(5500);
+                    Assert.Single(Ui.Messages);
+                    Assert.False(session.IsOpen);
+                    Assert.Equal(DialogResult.None, connectForm.DialogResult);
+                    Assert.Equal(LanguageManager.GetString("Message_CommErr"), Ui.Field<Label>(connectForm, "lblStatus").Text);
+                });
+            }
+        }
+
+        [Fact]
         public void Form1ReadsAllRecordsTenAPageAndPages()
         {
             OnWindow("--mode 1", (device, session, form) =>
@@ -93,6 +114,17 @@ namespace DORVOTIA.Tests
                 Ui.Click(form, "ButtonHome");
                 Assert.Equal("1/3", page.Text);
                 Assert.Equal("1", RowTexts(grid, 0)[1]);
+            });
+        }
+
+        [Fact]
+        public void ReadAllKeepsTheRecordsThatFollowAMalformedFrame()
+        {
+            OnWindow("--mode 1 --bad-frame 3", (device, session, form) =>
+            {
+                ReadAll(form, "ButtonAllData");
+                Assert.Equal(2, Ui.Messages.Count);
+                Assert.Equal(25, session.RecordStore.Count);
             });
         }
 
@@ -234,6 +266,8 @@ namespace DORVOTIA.Tests
                 Ui.Click(form, button);
                 Assert.False(session.IsOpen);
                 Assert.True(form.IsDisposed);
+                var exitHandlers = (EventHandler)typeof(Application).GetField("ApplicationExit", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                Assert.True(exitHandlers == null || exitHandlers.GetInvocationList().All(handler => handler.Target != form));
             });
         }
 
