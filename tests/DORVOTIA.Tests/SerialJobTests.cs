@@ -70,7 +70,7 @@ namespace DORVOTIA.Tests
         [Fact]
         public void ConnectEndsAtACommunicationErrorWithOneMessage()
         {
-            using (var device = new Device("--bad-frame 1"))
+            using (new Device("--bad-frame 1"))
             {
                 Ui.Run(() =>
                 {
